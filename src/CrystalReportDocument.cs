@@ -1092,12 +1092,12 @@ namespace Welririx.Core.ReportViewer
         {
             
             Delegate[] arrDelegates;
-            // GetField returns null if the runtime has no field by this name, and the cast and
-            // GetInvocationList calls would then throw from Dispose.
+            // GetField returns null if the runtime has no field by this name (Mono has neither);
+            // there is then no handler list to clean.
             Delegate delegatedDomainEvents = (Delegate)typeof(AppDomain).GetField("_domainUnload",
-                System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue
+                System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)?.GetValue
                     (AppDomain.CurrentDomain);
-            arrDelegates = delegatedDomainEvents.GetInvocationList();
+            arrDelegates = delegatedDomainEvents?.GetInvocationList() ?? new Delegate[0];
             Delegate d;
 
             for (short iCounter = 0; iCounter < arrDelegates.Length; iCounter++)
@@ -1108,9 +1108,9 @@ namespace Welririx.Core.ReportViewer
             }
 
             Delegate delegatedProcessEvents = (Delegate)typeof(AppDomain).GetField("_processExit",
-                System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue
+                System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)?.GetValue
                     (AppDomain.CurrentDomain);
-            arrDelegates = delegatedProcessEvents.GetInvocationList();
+            arrDelegates = delegatedProcessEvents?.GetInvocationList() ?? new Delegate[0];
 
             for (short iCounter = 0; iCounter < arrDelegates.Length; iCounter++)
             {
