@@ -63,7 +63,7 @@ namespace Welririx.Core.ReportViewer
         public static string SessionVariable_Connectivity { get { return SESVAR_CONNECTIVITY; } }
         private const string SESVAR_CONNECTIVITY = "CONNECTIVITY";
         #endregion
-        private const string VALID_APPLICATION_DIRECTORY_ROOT = "~\\";
+        private const string VALID_APPLICATION_DIRECTORY_ROOT = "~/";
         /// <summary>
         /// File name indicator for temporary file deletion.
         /// </summary>
@@ -2774,7 +2774,7 @@ namespace Welririx.Core.ReportViewer
 
             if (ServerApplication.SysConfig.Config.Email != null)
             {
-                string sMessage = "core/ReportViewerApplet/ReportEmail.aspx";
+                string sMessage = "Core/ReportViewerApplet/ReportEmail.aspx";
                 oResult = OpenModalWindow(sMessage, 700, 656, "Welririx8 Report Email Message");
             }
             else
@@ -2790,7 +2790,7 @@ namespace Welririx.Core.ReportViewer
             Result oResult = Result.Success;
 
             Page.Session[SessionConstants.ReportInfo] = info;
-            string sMessage = "core/ReportViewerApplet/WelririxReportViewer.aspx";
+            string sMessage = "Core/ReportViewerApplet/WelririxReportViewer.aspx";
             oResult = Page.AddCommand(new CmdOpenChildBrowser(sMessage, WINDOW_WIDTH, WINDOW_HEIGHT, false));
 
             return oResult;
