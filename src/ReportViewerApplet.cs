@@ -4364,7 +4364,7 @@ namespace Welririx.Core.ReportViewer
             {
                 url = url.TrimEnd(new char[] { '&' });
                 url = url.Replace("#", "%23");
-                return Page.AddCommand(new CmdOpenNonWelririxWindow(Server.UrlPathEncode(url), WINDOW_WIDTH, WINDOW_HEIGHT, false));
+                return Page.AddCommand(new CmdOpenNonWelririxWindow(HttpUtility.UrlPathEncode(url), WINDOW_WIDTH, WINDOW_HEIGHT, false));
             }
         }
 
