@@ -3767,7 +3767,7 @@ namespace Welririx.Core.ReportViewer
 
             oResult = ConstructReportUrl(out trimmedUrl);
 
-            if (string.IsNullOrEmpty(trimmedUrl.Trim())) 
+            if (oResult.IsSuccess && string.IsNullOrEmpty(trimmedUrl.Trim()))
             {
                 CurrentErrorMessage = ErrorMessages[32046L];
                 oResult = new Result(32046L, ResultSeverity.Error, LoadLocalString(CurrentErrorMessage));
