@@ -23,14 +23,33 @@
         }
 
         /// <summary>
-        /// The field of the component list; a value with commas gives an array.
+        /// The field of the component list, typed as the list is: a date, an amount, a yes/no, the owner
+        /// component or the grid; other values with commas give an array.
         /// </summary>
         public override object GetReportParameter(string componentListId)
         {
             string value = Field(componentListId);
+            switch (componentListId)
+            {
+                case "Owner":
+                    Component owner = new Component();
+                    owner.PrimaryKey = "OWNER_" + Field("Permit");
+                    return owner;
+                case "Grid":
+                    return ControlValues["Grid"];
+            }
             if (string.IsNullOrEmpty(value))
             {
                 return null;
+            }
+            switch (componentListId)
+            {
+                case "Issued":
+                    return DateTime.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
+                case "Fee":
+                    return decimal.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
+                case "Paid":
+                    return bool.Parse(value);
             }
             return value.Contains(",") ? (object)value.Split(',') : value;
         }
@@ -161,7 +180,10 @@
            Address <input name="param_Address" value="<%= HttpUtility.HtmlAttributeEncode(Request.Form["param_Address"] ?? "12 Analytical Row") %>" />
            E-mail <input name="param_Email" value="<%= HttpUtility.HtmlAttributeEncode(Request.Form["param_Email"] ?? "ada@example.org") %>" /></p>
         <p>Issued between (from,to) <input name="param_Dates" value="<%= HttpUtility.HtmlAttributeEncode(Request.Form["param_Dates"] ?? "2026-01-01,2026-06-30") %>" />
-           Statuses <input name="param_Statuses" value="<%= HttpUtility.HtmlAttributeEncode(Request.Form["param_Statuses"] ?? "Open,Issued") %>" /></p>
+           Statuses <input name="param_Statuses" value="<%= HttpUtility.HtmlAttributeEncode(Request.Form["param_Statuses"] ?? "Open,Issued,Closed") %>" /></p>
+        <p>Issued on <input name="param_Issued" value="<%= HttpUtility.HtmlAttributeEncode(Request.Form["param_Issued"] ?? "2026-03-15") %>" />
+           Fee <input name="param_Fee" value="<%= HttpUtility.HtmlAttributeEncode(Request.Form["param_Fee"] ?? "125.50") %>" />
+           Paid <input name="param_Paid" value="<%= HttpUtility.HtmlAttributeEncode(Request.Form["param_Paid"] ?? "true") %>" /></p>
         <table>
             <tr><th></th><th>Permit</th><th>Applicant</th></tr>
             <tr><td><input type="checkbox" name="GridRow" value="0" /></td><td>PERMIT_1001</td><td>Ada Lovelace</td></tr>
