@@ -4872,7 +4872,7 @@ namespace Welririx.Core.ReportViewer
             string fileName = string.Empty;
             if (!string.IsNullOrEmpty(pathAndFile.Trim()))
             {
-                string[] splits = pathAndFile.Split(new char[] { '\\' }); // Split default is the backslash caused by system defaults.
+                string[] splits = pathAndFile.Split(new char[] { '\\', '/' }); // Split default is the backslash caused by system defaults.
                 if (splits.Length > 0)
                 {
                     fileName = splits[splits.Length - 1].ToString();
