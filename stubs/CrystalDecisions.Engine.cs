@@ -135,7 +135,8 @@ namespace CrystalDecisions.CrystalReports.Engine
             File.WriteAllBytes(fileName, ReportExporter.Export(this, formatType, out contentType, out extension));
         }
 
-        /// <summary>Writes the report in the format as the whole response, inline or as an attachment, and ends the response.</summary>
+        /// <summary>Writes the report in the format as the whole response, inline or as an attachment, and ends the
+        /// response: what the page writes after it is not sent.</summary>
         public virtual void ExportToHttpResponse(ExportFormatType formatType, HttpResponse response, bool asAttachment, string attachmentName)
         {
             string contentType, extension;
@@ -144,7 +145,9 @@ namespace CrystalDecisions.CrystalReports.Engine
             response.ContentType = contentType;
             response.AddHeader("Content-Disposition", (asAttachment ? "attachment" : "inline") + "; filename=\"" + attachmentName + extension + "\"");
             response.BinaryWrite(bytes);
-            response.End();
+            response.Flush();
+            response.SuppressContent = true;
+            HttpContext.Current.ApplicationInstance.CompleteRequest();
         }
 
         /// <summary>The definition with the current parameter values and table locations.</summary>

@@ -69,20 +69,39 @@ namespace Welririx.ReportViewer.Tests
     /// </summary>
     public class Browser
     {
-        private readonly HttpClient _client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() });
+        private readonly HttpClient _client;
         private readonly string _baseUrl;
         public string Html { get; private set; }
         public string Url { get; private set; }
+        public string ContentType { get; private set; }
 
         public Browser(SiteFixture site)
         {
+            _client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() });
             _baseUrl = site.BaseUrl;
+        }
+
+        /// <summary>
+        /// Another window of the same session, at the page the browser shows.
+        /// </summary>
+        public Browser(Browser window)
+        {
+            _client = window._client;
+            _baseUrl = window._baseUrl;
+            Url = window.Url;
+            Html = window.Html;
         }
 
         public Browser Get(string path)
         {
             Url = path.StartsWith("http") ? path : _baseUrl + path.TrimStart('/');
-            Html = _client.GetStringAsync(Url).Result;
+            return Read(_client.GetAsync(Url).Result);
+        }
+
+        private Browser Read(HttpResponseMessage response)
+        {
+            ContentType = response.Content.Headers.ContentType == null ? null : response.Content.Headers.ContentType.MediaType;
+            Html = response.Content.ReadAsStringAsync().Result;
             return this;
         }
 
@@ -91,13 +110,12 @@ namespace Welririx.ReportViewer.Tests
         /// </summary>
         public Browser Post(params string[] fields)
         {
-            List<KeyValuePair<string, string>> data = Regex.Matches(Html, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\"")
-                .Cast<Match>().Where(m => !fields.Any(f => f.StartsWith(m.Groups[1].Value + "=")))
-                .Select(m => new KeyValuePair<string, string>(m.Groups[1].Value, WebUtility.HtmlDecode(m.Groups[2].Value))).ToList();
+            List<KeyValuePair<string, string>> data = Regex.Matches(Html, "<input type=\"hidden\"[^>]*>").Cast<Match>()
+                .Select(m => new KeyValuePair<string, string>(Regex.Match(m.Value, "name=\"([^\"]*)\"").Groups[1].Value,
+                    WebUtility.HtmlDecode(Regex.Match(m.Value, "value=\"([^\"]*)\"").Groups[1].Value)))
+                .Where(pair => !fields.Any(f => f.StartsWith(pair.Key + "="))).ToList();
             data.AddRange(fields.Select(f => new KeyValuePair<string, string>(f.Substring(0, f.IndexOf('=')), f.Substring(f.IndexOf('=') + 1))));
-            HttpResponseMessage response = _client.PostAsync(Url, new FormUrlEncodedContent(data)).Result;
-            Html = response.Content.ReadAsStringAsync().Result;
-            return this;
+            return Read(_client.PostAsync(Url, new FormUrlEncodedContent(data)).Result);
         }
 
         /// <summary>

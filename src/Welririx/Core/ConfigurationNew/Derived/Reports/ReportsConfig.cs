@@ -61,8 +61,14 @@ namespace Welririx.Core.ConfigurationNew.Derived.Reports
         [ConfigurationProperty("ssrsReportWebServiceUrl", DefaultValue = "")]
         public string SSRSReportWebServiceUrl { get { return (string)this["ssrsReportWebServiceUrl"]; } }
 
+        /// <summary>
+        /// The folder of report files; a relative path lies under the web root.
+        /// </summary>
         [ConfigurationProperty("defaultBaseFilePath", DefaultValue = "")]
-        public string DefaultBaseFilePath { get { return (string)this["defaultBaseFilePath"]; } }
+        public string DefaultBaseFilePath
+        {
+            get { return System.IO.Path.Combine(ServerApplication.Path, (string)this["defaultBaseFilePath"]); }
+        }
 
         [ConfigurationProperty("crystalEnterpriseServerUrl", DefaultValue = "")]
         public string CrystalEnterpriseServerUrl { get { return (string)this["crystalEnterpriseServerUrl"]; } }
