@@ -1004,7 +1004,7 @@ namespace Welririx.Core.ReportViewer
                 return false;
             }
             // A directory path can't be a parent if the full name is longer than the directory that should be a child of that directory
-            if (baseDirectory.FullName.Length > compareTo.FullName.Length)
+            if (AppendBackslashToDirectory(baseDirectory.FullName).Length > AppendBackslashToDirectory(compareTo.FullName).Length)
             {
                 return false;
             }
