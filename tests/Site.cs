@@ -148,6 +148,16 @@ namespace Welririx.ReportViewer.Tests
         }
 
         /// <summary>
+        /// The value that the page shows in the text box or text area of the id.
+        /// </summary>
+        public string Value(string id)
+        {
+            Match input = Regex.Match(Html, "<input [^>]*id=\"" + id + "\"[^>]*>");
+            Match value = input.Success ? Regex.Match(input.Value, "value=\"([^\"]*)\"") : Regex.Match(Html, "<textarea [^>]*id=\"" + id + "\"[^>]*>\r?\n?(.*?)</textarea>", RegexOptions.Singleline);
+            return WebUtility.HtmlDecode(value.Groups[1].Value);
+        }
+
+        /// <summary>
         /// The URL of the only command of the name.
         /// </summary>
         public string CommandUrl(string name)

@@ -123,10 +123,13 @@
         }
     }
 
-    private ReportViewerApplet Viewer
+    /// <summary>
+    /// The report viewer that the page started last, found by its id.
+    /// </summary>
+    private VisualApplet Viewer
     {
-        get { return Session["StartPage.Viewer"] as ReportViewerApplet; }
-        set { Session["StartPage.Viewer"] = value; }
+        get { return VisualApplet.Find(Session["StartPage.Viewer"] as string); }
+        set { Session["StartPage.Viewer"] = value == null ? null : value.AppletID; }
     }
 
     protected void Page_Load(object sender, EventArgs e)
@@ -138,28 +141,31 @@
         Result result = Result.Success;
         try
         {
+            VisualApplet previous = Viewer;
             if (Request.Form["close"] != null)
             {
-                if (Viewer != null)
+                if (previous != null)
                 {
-                    Viewer.Page = this;
-                    Viewer.Close();
+                    previous.Page = this;
+                    previous.Close();
                     Viewer = null;
                 }
                 lbResult.Text = "Report viewer closed.";
                 return;
             }
-            Viewer = new ReportViewerApplet();
-            Viewer.Page = this;
+            ReportViewerApplet viewer = new ReportViewerApplet();
+            viewer.Page = this;
+            viewer.Register();
+            Viewer = viewer;
             if (Request.Form["dashboard"] != null)
             {
                 Hashtable parameters = new Hashtable();
                 parameters["PermitId"] = Request.Form["param_Permit"];
-                result = Viewer.InitView(Request.Form["DashboardName"], parameters);
+                result = viewer.InitView(Request.Form["DashboardName"], parameters);
             }
             else if (Request.Form["report"] != null)
             {
-                result = Viewer.InitView(StartApplet.Moniker, StartApplet.PageName, Request.Form["report"], Host);
+                result = viewer.InitView(StartApplet.Moniker, StartApplet.PageName, Request.Form["report"], Host);
             }
         }
         catch (ResultException err)

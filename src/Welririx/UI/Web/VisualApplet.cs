@@ -10,14 +10,14 @@ using Welririx.Core.Business;
 namespace Welririx.UI.Web
 {
     /// <summary>
-    /// A unit of the application's web UI. A page hosts it for a request; its state lives in the session
-    /// under MakeIDString(key), or in the applet itself where there is no session.
+    /// A unit of the application's web UI. A page hosts a new instance of it for each request; its state
+    /// lives in the session under MakeIDString(key), or in the applet itself where there is no session.
     /// </summary>
     public class VisualApplet
     {
         #region Variables
         private const string APPLET_SESSION_PREFIX = "Welririx.Applet.";
-        private readonly string _appletId = Guid.NewGuid().ToString("N");
+        private string _appletId = Guid.NewGuid().ToString("N");
         private readonly Dictionary<string, object> _localState = new Dictionary<string, object>();
         private Welririx.UI.Web.Controls.Page _page;
         private User _currentUser = new User();
@@ -53,19 +53,26 @@ namespace Welririx.UI.Web
 
         #region Hosting
         /// <summary>
-        /// The applet of the id that a page of this session registered, or null.
+        /// A new instance of the applet of the id that this session registered, or null.
         /// </summary>
         public static VisualApplet Find(string appletId)
         {
-            return string.IsNullOrEmpty(appletId) || Session == null ? null : Session[APPLET_SESSION_PREFIX + appletId] as VisualApplet;
+            string typeName = string.IsNullOrEmpty(appletId) || Session == null ? null : Session[APPLET_SESSION_PREFIX + appletId] as string;
+            if (typeName == null)
+            {
+                return null;
+            }
+            VisualApplet applet = (VisualApplet)Activator.CreateInstance(Type.GetType(typeName));
+            applet._appletId = appletId;
+            return applet;
         }
 
         /// <summary>
-        /// Keeps the applet in the session so that its windows' requests find it.
+        /// Registers the applet's id and class in the session so that later requests find it.
         /// </summary>
         public void Register()
         {
-            Session[APPLET_SESSION_PREFIX + AppletID] = this;
+            Session[APPLET_SESSION_PREFIX + AppletID] = GetType().AssemblyQualifiedName;
         }
 
         /// <summary>
