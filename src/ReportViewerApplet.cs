@@ -4804,11 +4804,11 @@ namespace Welririx.Core.ReportViewer
                 exportPath = MapPath(exportPath, true);
 
                 // Ensure the paths both start and end with the backslash.
-                if (!exportPath.EndsWith("\\"))
+                if (!exportPath.EndsWith("\\") && !exportPath.EndsWith("/"))
                 {
                     exportPath += "\\";
                 }
-                if (!rootWelririxPath.EndsWith("\\"))
+                if (!rootWelririxPath.EndsWith("\\") && !rootWelririxPath.EndsWith("/"))
                 {
                     rootWelririxPath += "\\";
                 }
@@ -4839,11 +4839,11 @@ namespace Welririx.Core.ReportViewer
                     toCheck = MapPath(toCheck, true);
                 }
 
-                if (!toCheck.EndsWith("\\"))
+                if (!toCheck.EndsWith("\\") && !toCheck.EndsWith("/"))
                 {
                     toCheck += "\\";
                 }
-                if (!root.EndsWith("\\"))
+                if (!root.EndsWith("\\") && !root.EndsWith("/"))
                 {
                     root += "\\";
                 }
@@ -5570,7 +5570,7 @@ namespace Welririx.Core.ReportViewer
             if (!IsStringEmpty(path))
             {
                 path = MapPath(path);
-                isDir = (path.EndsWith("\\", StringComparison.InvariantCultureIgnoreCase));
+                isDir = (path.EndsWith("\\", StringComparison.InvariantCultureIgnoreCase) || path.EndsWith("/"));
             }
             return isDir;
         }
