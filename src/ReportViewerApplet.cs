@@ -6095,6 +6095,7 @@ namespace Welririx.Core.ReportViewer
             _errorCodes.Add(34072L, "InvalidFileName");
             _errorCodes.Add(34074L, "KeywordReportFailedComponentOutput");
             _errorCodes.Add(32045L, "AccessDenied");
+            _errorCodes.Add(32036L, "NullComponent");
             _errorCodes.Add(long.MaxValue, "FileNotFoundNoFilename");
         }
         #endregion
