@@ -73,7 +73,6 @@ namespace Welririx.Core
         public ResultSeverity Severity { get { return _severity; } }
         public string Description { get { return _description; } }
         public Exception Exception { get { return _exception; } }
-        public object Source { get { return _source; } }
 
         /// <summary>
         /// True while the severity is no worse than Info.
@@ -100,11 +99,6 @@ namespace Welririx.Core
             return joined;
         }
         #endregion
-
-        public override string ToString()
-        {
-            return string.Format("{0} {1}: {2}", _severity, _code, _description);
-        }
     }
 
     /// <summary>

@@ -28,16 +28,6 @@ namespace Welririx.UI.Web.Controls
         private VisualApplet _applet;
         #endregion
 
-        #region Properties
-        /// <summary>
-        /// The applet that the request names, if any.
-        /// </summary>
-        public VisualApplet Applet
-        {
-            get { return _applet; }
-        }
-        #endregion
-
         #region Methods
         public Result AddCommand(Command command)
         {
