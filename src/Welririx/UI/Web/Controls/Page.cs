@@ -59,7 +59,7 @@ namespace Welririx.UI.Web.Controls
         /// <summary>
         /// Hosts the applet on this page for the request.
         /// </summary>
-        public void HostApplet(VisualApplet applet)
+        private void HostApplet(VisualApplet applet)
         {
             _applet = applet;
             _applet.Page = this;
@@ -68,7 +68,7 @@ namespace Welririx.UI.Web.Controls
         /// <summary>
         /// Shows a failed result to the user.
         /// </summary>
-        public void ShowResult(Result result)
+        private void ShowResult(Result result)
         {
             if (result != null && result.HasFailed)
             {
