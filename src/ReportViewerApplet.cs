@@ -3326,9 +3326,9 @@ namespace Welririx.Core.ReportViewer
                 sPath = sPath.Replace("\\", ",");
                 sPath = sPath.Replace("/", ",");
                 sPath = sPath.Trim(new char[] { ',' });
-                sPath.Replace("'", "],[");
-                sPath.Insert(0, "[");
-                sPath.Insert(sPath.Length, "]");
+                sPath = sPath.Replace(",", "],[");
+                sPath = sPath.Insert(0, "[");
+                sPath = sPath.Insert(sPath.Length, "]");
 
                 oUrl.Append((bFirstParam) ? "?" : "&");
                 bFirstParam = false;

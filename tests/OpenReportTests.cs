@@ -96,7 +96,7 @@ namespace Welririx.ReportViewer.Tests
         public void CrystalEnterpriseReportEncodesSingleRangeAndMultipleValues()
         {
             Browser browser = new Browser(_site).StartReport("CrystalEnterprise", "param_Permit=1001", "param_Dates=2026-01-01,2026-06-30", "param_Statuses=Open,Issued,Closed");
-            Assert.Equal("http://localhost:8080/CrystalEnterprise/viewrpt.cwr?sPath=Permits&sDocName=PermitLedger&apsuser=guest"
+            Assert.Equal("http://localhost:8080/CrystalEnterprise/viewrpt.cwr?sPath=[Permits],[Ledgers]&sDocName=PermitLedger&apsuser=guest"
                 + "&lsSPermitId=1001&lsRIssuedBetween=[2026-01-01..2026-06-30]&lsMStatus=[Open],[Issued],[Closed]", browser.CommandUrl("openChild"));
 
             browser.StartReport("CrystalEnterprise", "param_Permit=1001", "param_Dates=,2026-06-30", "param_Statuses=Open");
