@@ -437,6 +437,10 @@ namespace Welririx.Core.ReportViewer
                         _reportDocumentSessionId = info.ReportDocumentSessionId;
                         CrystalReportDocument oReport;
                         Result oResult = this.InitializeReportDocument(info, out oReport);
+                        // A document of an earlier request under the same key is released first.
+                        CrystalReportDocument oPreviousReport = Session[_reportDocumentSessionId] as CrystalReportDocument;
+                        if (oPreviousReport != null)
+                            oPreviousReport.Dispose();
                         if (oResult.IsSuccess)
                         {
                             Session[_reportDocumentSessionId] = oReport;
@@ -566,7 +570,7 @@ namespace Welririx.Core.ReportViewer
 				//if we have an ad-hoc report, then we need to bind the ad-hoc dataset to the
 				//crystal report object.  If not, then just go straight to report export
 				bool isAdhocReport = Convert.ToBoolean(Page.Session[this._isAdhocReport] != null ? Page.Session[this._isAdhocReport] : false);
-				if(isAdhocReport)
+				if(isAdhocReport && oResult.IsSuccess)
 				{
 					try
 					{						

@@ -28,10 +28,11 @@ namespace Welririx.Core.ReportViewer
             ReportInfo ReportInfoFromCustomParameters = null;
             if (!IsPostBack)
             {
-                // Throws if the session has no ReportInfo, for example after the session has
-                // expired.
+                // Without a ReportInfo in the session, for example after the session has expired,
+                // there is no report to release and the id stays empty.
                 ReportInfoFromCustomParameters = (ReportInfo)Session[SessionConstants.ReportInfo]; 
-                reportID.Value = ReportInfoFromCustomParameters.ReportDocumentSessionId;
+                if (ReportInfoFromCustomParameters != null)
+                    reportID.Value = ReportInfoFromCustomParameters.ReportDocumentSessionId;
             }
 
 

@@ -66,6 +66,8 @@ namespace Welririx.ReportViewer.Tests
         [Fact]
         public void WrongValueMissingFileAndWrongProviderAreReported()
         {
+            Assert.Contains("<iframe src=\"CrystalReportStandalonePage.aspx\"", new Browser(_site).Get(Viewer).Html);
+
             Browser browser = new Browser(_site).StartReport("CrystalHtml", "param_Permit=abc", "param_Applicant=Ada");
             Assert.Equal("The value of parameter PermitId must be of kind NumberParameter; a System.String was given.", browser.Result);
 
