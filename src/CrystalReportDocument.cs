@@ -708,8 +708,8 @@ namespace Welririx.Core.ReportViewer
             List<String> larrImgRelativeSources = new List<String>();
 
             Regex loHtmlRegex =
-                new Regex("<img\\W+(?:\\w+=(?:\"[^\"]*\"|'[^']*')\\s+)*/?src\\s*=\\s*\"(?<value>[^\"]*)\"|" +
-                    "'(?<value>[^']*)'(?:\\s+\\w+=(?:\"[^\"]*\"|'[^']*'))*\\s*/?>", RegexOptions.IgnoreCase);
+                new Regex("<img\\W+(?:\\w+=(?:\"[^\"]*\"|'[^']*')\\s+)*/?src\\s*=\\s*(?:\"(?<value>[^\"]*)\"|" +
+                    "'(?<value>[^']*)')(?:\\s+\\w+=(?:\"[^\"]*\"|'[^']*'))*\\s*/?>", RegexOptions.IgnoreCase);
             for (Match loSrcQuery = loHtmlRegex.Match(piHtmlText); loSrcQuery.Success; loSrcQuery = loSrcQuery.NextMatch())
             {
                 if (loSrcQuery.Groups["value"].Success)
@@ -910,14 +910,14 @@ namespace Welririx.Core.ReportViewer
                 return this.ReportFile.Exists;
         }
         /// <summary>
-        /// Inserts a timestamp comment after each uppercase "&lt;HTML&gt;" and rewrites the file,
-        /// but only while OriginalReportTimestamp is unset.
+        /// Inserts a comment with OriginalReportTimestamp after each uppercase "&lt;HTML&gt;" and
+        /// rewrites the file, but only when OriginalReportTimestamp is set.
         /// </summary>
         public void WriteReportTimestamp()
         {
             WroteTimestampToHTMLFile = false;
             String stringToMatch = "<HTML>";
-            if (this.ReportFile.Exists && OriginalReportTimestamp == DateTime.MinValue)
+            if (this.ReportFile.Exists && OriginalReportTimestamp != DateTime.MinValue)
             {
                 try
                 {
@@ -928,8 +928,6 @@ namespace Welririx.Core.ReportViewer
 
                     if (!String.IsNullOrEmpty(this.ReportHTML))
                     {
-                        // Because of that guard the value stamped is always DateTime.MinValue, and
-                        // WroteTimestampToHTMLFile is never set to true.
                         this.ReportHTML = this.ReportHTML.Replace(stringToMatch, stringToMatch + GenerateTimeStampComment(OriginalReportTimestamp));
                     }
 
@@ -937,6 +935,7 @@ namespace Welririx.Core.ReportViewer
                     {
                         sw.Write(this.ReportHTML);
                     }
+                    WroteTimestampToHTMLFile = true;
                 }
                 catch
                 {
@@ -1040,7 +1039,7 @@ namespace Welririx.Core.ReportViewer
         {
             if (!IsVirtualPath(path))
             {
-                if (!path.StartsWith(@"~\"))
+                if (!path.StartsWith(@"~\") && !path.StartsWith("~/"))
                 {
                     if (useRoot)
                         path = @"~\" + path;

@@ -72,8 +72,15 @@ namespace Welririx.ReportViewer.Tests
             {
                 document.ReportFile = report;
                 document.WriteReportTimestamp();
+                Assert.False(document.WroteTimestampToHTMLFile);
+                Assert.Equal("<HTML><BODY>Report</BODY></HTML>", File.ReadAllText(report.FullName));
+
+                document.OriginalReportTimestamp = new DateTime(2026, 11, 2, 8, 30, 5);
+                document.WriteReportTimestamp();
+                Assert.True(document.WroteTimestampToHTMLFile);
+                Assert.Matches("^<HTML> <!--\\* WELRIRIX8-TIMESTAMP=\"[^\" ]+\" --> <BODY>", File.ReadAllText(report.FullName));
+                Assert.Equal(new DateTime(2026, 11, 2, 8, 30, 5), document.GetReportTimestamp(false));
             }
-            Assert.Matches("^<HTML> <!--\\* WELRIRIX8-TIMESTAMP=\"[^\" ]+\" --> <BODY>", File.ReadAllText(report.FullName));
 
             FileInfo stamped = WriteReport("<HTML> <!--* WELRIRIX8-TIMESTAMP=\"2026-12-13_10:15:00\" --> </HTML>");
             using (CrystalReportDocument document = new CrystalReportDocument())
