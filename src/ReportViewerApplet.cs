@@ -499,7 +499,7 @@ namespace Welririx.Core.ReportViewer
                     CurrentErrorMessage = ErrorMessages[34055L];
                     throw new ResultException(new Result(34055L, ResultSeverity.Error, LoadLocalString(CurrentErrorMessage, oResult.Description)));
                 }
-                throw new ResultException(new Result(32043L, string.Empty));
+                return null;
             }
             set
             {
@@ -564,6 +564,15 @@ namespace Welririx.Core.ReportViewer
                 oResult += CleanUpReport();
             }
             base.CleanUpStateSettings();
+            _readyToCleanup = true;
+            if (!StateValueIsNull(REPORTDOCUMENTSESSIONID) && ReportTypeIsCrystalEmbedded)
+            {
+                oResult = RemoveTemporaryCrystalEmbeddedFile();
+                if (!oResult.IsSuccess && oResult.Severity != ResultSeverity.Warning)
+                {
+                    throw new ResultException(oResult);
+                }
+            }
             this.ClearStateValue(REPORTCONFIGKEY);
             this.ClearStateValue(PARAMETERSKEY);
             this.ClearStateValue(PAGENAMEKEY);
@@ -576,15 +585,6 @@ namespace Welririx.Core.ReportViewer
             this.ClearStateValue(UNIQUEPHYSICALFILEPATH);
             this.ClearStateValue(ISADHOCREPORT);
             this.ClearStateValue(VISUALAPPLET);
-            _readyToCleanup = true;
-            if (!StateValueIsNull(REPORTDOCUMENTSESSIONID) && ReportTypeIsCrystalEmbedded)
-            {
-                oResult = RemoveTemporaryCrystalEmbeddedFile();
-                if (!oResult.IsSuccess && oResult.Severity != ResultSeverity.Warning)
-                {
-                    throw new ResultException(oResult);
-                }
-            }
             ScanForCleanup(true);
         }
 
@@ -829,9 +829,10 @@ namespace Welririx.Core.ReportViewer
             System.Xml.Xsl.XslCompiledTransform xTransform = new System.Xml.Xsl.XslCompiledTransform();
             xTransform.Load(p_sKeywordXSLTFileAndPath);
 
-            FileStream fs = new FileStream(p_sTransformedKeywordDataFileAndPath, FileMode.Create);
-            xTransform.Transform(xDoc, null, fs);
-            fs.Close();
+            using (FileStream fs = new FileStream(p_sTransformedKeywordDataFileAndPath, FileMode.Create))
+            {
+                xTransform.Transform(xDoc, null, fs);
+            }
 
             return oResult;
         }
@@ -853,8 +854,10 @@ namespace Welririx.Core.ReportViewer
             {
                 oResult += XmlUtils.LoadXMLDomFromFile(sNoticeTemplateFilePath, ref oFile);
             }
-            catch (Exception)
-            { }
+            catch (Exception err)
+            {
+                oResult = new Result(32041L, ResultSeverity.Error, err);
+            }
             if (oResult.IsSuccess)
             {
                 XmlNodeList actorList = oFile.SelectNodes("//_ACTORS/_DEFAULT");
@@ -1168,7 +1171,6 @@ namespace Welririx.Core.ReportViewer
                 try
                 {
                     msg.SendMail();
-                    msg.Attachments.Dispose();
                     _readyToCleanup = true;
                 }
                 catch (Exception ex)
@@ -1180,6 +1182,7 @@ namespace Welririx.Core.ReportViewer
 				{
 					try
 					{
+						msg.Attachments.Dispose();
 						if (!IsNull(file))
 						{
 							oResult += DeleteFile(file);
@@ -6096,6 +6099,8 @@ namespace Welririx.Core.ReportViewer
             _errorCodes.Add(34074L, "KeywordReportFailedComponentOutput");
             _errorCodes.Add(32045L, "AccessDenied");
             _errorCodes.Add(32036L, "NullComponent");
+            _errorCodes.Add(34065L, "InvalidFilePath");
+            _errorCodes.Add(34066L, "InvalidDirectoryPath");
             _errorCodes.Add(long.MaxValue, "FileNotFoundNoFilename");
         }
         #endregion
