@@ -492,7 +492,7 @@ namespace Welririx.Core.ReportViewer
         {
             Result r = Result.Success;
             List<String> exceptionMessages = new List<String>();
-            String newExceptionMesage = String.Empty;
+            String newExceptionMessage = String.Empty;
   
             r = this.LoadImages();
             if (r.IsSuccess)
@@ -517,9 +517,9 @@ namespace Welririx.Core.ReportViewer
             // FileLoadError warning, with one message per line.
             if (exceptionMessages.Count > 0)
             {
-                newExceptionMesage = String.Join("\n", exceptionMessages.ToArray());
+                newExceptionMessage = String.Join("\n", exceptionMessages.ToArray());
 
-                Exception oException = new Exception(newExceptionMesage);
+                Exception oException = new Exception(newExceptionMessage);
                 r = new Result(ResultCodes.FileLoadError, ResultSeverity.Warning, oException);
             }
 
@@ -802,11 +802,11 @@ namespace Welririx.Core.ReportViewer
             
             String value = String.Empty;
             String token = String.Empty;
-            char delimeter = ' ';
+            char delimiter = ' ';
             bool beginFound = false;
             bool endFound = false;
             bool escapeLoop = false;
-            bool assignOccured = false;
+            bool assignOccurred = false;
             bool postAssign = false;
             attribute = attribute.Trim();
             line = line.Trim();
@@ -815,10 +815,10 @@ namespace Welririx.Core.ReportViewer
             // below then throws on the empty string.
             if (!String.IsNullOrEmpty(line) || !String.IsNullOrEmpty(attribute))
             {
-                if (startTag != delimeter &&
-                    endTag != delimeter &&
-                    assignment != delimeter &&
-                    decorator != delimeter &&
+                if (startTag != delimiter &&
+                    endTag != delimiter &&
+                    assignment != delimiter &&
+                    decorator != delimiter &&
                     line[0] == startTag &&
                     line[line.Length - 1] == endTag &&
                     line.Length >= 3)
@@ -829,7 +829,7 @@ namespace Welririx.Core.ReportViewer
                     if (!String.IsNullOrEmpty(line.Trim()) && line.Length > 1)
                     {
                         // split string and check for attributes.
-                        string[] splitter = line.Split(delimeter);
+                        string[] splitter = line.Split(delimiter);
                         int j;
                         for (int i = 0; i < splitter.Length; i++)
                         {
@@ -837,7 +837,7 @@ namespace Welririx.Core.ReportViewer
                             if (IsSafeToSubstring(attribute.Length, 0, token.Length) &&
                                 token.Substring(0, attribute.Length).Equals(attribute) &&
                                 attribute.Length + 2 < token.Length &&
-                                token[attribute.Length + 1] != delimeter &&
+                                token[attribute.Length + 1] != delimiter &&
                                 token[attribute.Length] == assignment)
                             {
                                 // strip the attribute value
@@ -848,20 +848,20 @@ namespace Welririx.Core.ReportViewer
                                         beginFound = true;
                                     else if (token[j] == decorator && beginFound != false)
                                         postAssign = true;
-                                    else if (token[j] == delimeter)
+                                    else if (token[j] == delimiter)
                                     {
                                         if (!beginFound)
                                             postAssign = true;
                                         else
-                                            assignOccured = true;
+                                            assignOccurred = true;
                                     }
                                     else
-                                        assignOccured = true;
+                                        assignOccurred = true;
 
-                                    if (assignOccured)
+                                    if (assignOccurred)
                                         value += Convert.ToString(token[j]);
 
-                                    assignOccured = false;
+                                    assignOccurred = false;
 
                                     if (postAssign)
                                     {

@@ -132,7 +132,7 @@ namespace Welririx.Core.ReportViewer
         private bool _emailHTML = false;
         private bool _readyToCleanup = false;
         private bool _needToClearStateValues = false;
-        private bool _useFirtReportParameter = false;
+        private bool _useFirstReportParameter = false;
         private string _urlToOpen = string.Empty;
         private string _pageName = string.Empty;
         private string _currentReportUrl = string.Empty;
@@ -188,8 +188,8 @@ namespace Welririx.Core.ReportViewer
 
         private bool UrlReportUseFirstComponentListParameter
         {
-            get { return _useFirtReportParameter; }
-            set { _useFirtReportParameter = value; }
+            get { return _useFirstReportParameter; }
+            set { _useFirstReportParameter = value; }
         }
 
         private bool NeedToClearStateValues
@@ -2273,8 +2273,8 @@ namespace Welririx.Core.ReportViewer
                                 }
                                 else if(oResult.IsSuccess)
                                 {
-                                    bool allReportParamsSatisifed = IsAllReportParametersSatisfied(oReport);
-                                    if(!allReportParamsSatisifed)
+                                    bool allReportParamsSatisfied = IsAllReportParametersSatisfied(oReport);
+                                    if(!allReportParamsSatisfied)
                                     {
                                         oResult += LaunchWelririxReportViewer(info);
                                     }
@@ -2380,9 +2380,9 @@ namespace Welririx.Core.ReportViewer
             {
                 oResult = oResult + OpenMessageBox(LoadLocalString("CrystalException_UnableToLoadReport", le.Message));
             }
-            catch (EngineException enginee)
+            catch (EngineException ee)
             {
-                oResult = oResult + OpenMessageBox(enginee.Message);
+                oResult = oResult + OpenMessageBox(ee.Message);
             }
             catch (Exception ex)
             {
@@ -2826,7 +2826,7 @@ namespace Welririx.Core.ReportViewer
         /// Method to set the DataSource and Userfields of the ad hoc crystal reports
         /// </summary>
         /// <param name="oReport"></param>
-        private Result SetAdhocReportDataSourceAndParamaters(ref CrystalReportDocument oReport)
+        private Result SetAdhocReportDataSourceAndParameters(ref CrystalReportDocument oReport)
         {
             Result oResult = Result.Success;
 
@@ -4106,7 +4106,7 @@ namespace Welririx.Core.ReportViewer
                 {
                     if (defaultOnly)
                     {
-                        return GetDefaultSupportedParamterTypes().Contains(parameterValue.GetType());
+                        return GetDefaultSupportedParameterTypes().Contains(parameterValue.GetType());
                     }
                     else
                     {
@@ -4122,7 +4122,7 @@ namespace Welririx.Core.ReportViewer
             {
                 if (IsNull(_supportedParameterTypes) || _supportedParameterTypes.Count == 0){
                     _supportedParameterTypes = new List<Type>();
-                    _supportedParameterTypes = GetDefaultSupportedParamterTypes();
+                    _supportedParameterTypes = GetDefaultSupportedParameterTypes();
                 }
                 int x = _supportedParameterTypes.Count;
                 return _supportedParameterTypes;
@@ -4152,13 +4152,13 @@ namespace Welririx.Core.ReportViewer
         /// <param name="paramType">The type of parameter to remove from the collection.</param>
         private void RemoveSupportedParameterType(Type paramType)
         {
-            if (!GetDefaultSupportedParamterTypes().Contains(paramType))
+            if (!GetDefaultSupportedParameterTypes().Contains(paramType))
             {
                 SupportedParameterTypes.Remove(paramType);
             }
         }
 
-        private List<Type> GetDefaultSupportedParamterTypes()
+        private List<Type> GetDefaultSupportedParameterTypes()
         {
             List<Type> defaultTypes = new List<Type>();
             defaultTypes.Add(typeof(String));
