@@ -1037,7 +1037,7 @@ namespace Welririx.Core.ReportViewer
         /// </summary>
         public string MapPath(string path, bool useRoot)
         {
-            if (!IsVirtualPath(path))
+            if (!IsPhysicalPath(path))
             {
                 if (!path.StartsWith(@"~\") && !path.StartsWith("~/"))
                 {
@@ -1053,10 +1053,9 @@ namespace Welririx.Core.ReportViewer
         }
 
         /// <summary>
-        /// True when the path contains ":\\", e.g. "C:\\reports"; despite the name, this detects
-        /// physical drive paths.
+        /// True when the path contains ":\\", e.g. "C:\\reports", a physical drive path.
         /// </summary>
-        private bool IsVirtualPath(String path)
+        private bool IsPhysicalPath(String path)
         {
             bool b = false;
             for (int i = 0; i < path.Length; i++)

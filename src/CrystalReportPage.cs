@@ -66,7 +66,7 @@ namespace Welririx.Core.ReportViewer
 		private const bool WARN_USER_ON_PARAMETER_ERRORS = false;
 		private const bool CONTINUE_ON_PARAMETER_ERRORS = true;
 		private bool _needToCleanup = false;
-		private string _isAdhocReport = "ISADHOCREPORT";
+		private string _isAdhocReportKey = "ISADHOCREPORT";
 		private string _currentErrorMessage = string.Empty;
 		private bool _exceptionCleanup = false;
 		private bool _hasFailedParameter = false;
@@ -278,9 +278,9 @@ namespace Welririx.Core.ReportViewer
 			// The output type comes from the session value chosen before viewing. Word, PDF and
 			// HTML write straight to the response. Only Crystal leaves _isCrystalReport true so
 			// the interactive viewer is used.
-			ConfigurationNew.Derived.Reports.ReportOutput e = ReportViewerApplet.GetReportType(Converter.CastToString(this.Page.Session[ReportViewerApplet.SessionVariable_ReportOutput]));
+			ConfigurationNew.Derived.Reports.ReportOutput reportOutput = ReportViewerApplet.GetReportType(Converter.CastToString(this.Page.Session[ReportViewerApplet.SessionVariable_ReportOutput]));
 
-			switch (e)
+			switch (reportOutput)
 			{
 				case ConfigurationNew.Derived.Reports.ReportOutput.Word:
 					this._isCrystalReport = false;
@@ -569,7 +569,7 @@ namespace Welririx.Core.ReportViewer
 		
 				//if we have an ad-hoc report, then we need to bind the ad-hoc dataset to the
 				//crystal report object.  If not, then just go straight to report export
-				bool isAdhocReport = Convert.ToBoolean(Page.Session[this._isAdhocReport] != null ? Page.Session[this._isAdhocReport] : false);
+				bool isAdhocReport = Convert.ToBoolean(Page.Session[this._isAdhocReportKey] != null ? Page.Session[this._isAdhocReportKey] : false);
 				if(isAdhocReport && oResult.IsSuccess)
 				{
 					try
@@ -604,7 +604,7 @@ namespace Welririx.Core.ReportViewer
 				}
 				foreach (CrystalDecisions.CrystalReports.Engine.ParameterFieldDefinition crystalReportParam in oReport.DataDefinition.ParameterFields)
 				{
-					Result oHelpMsgResult = Result.Success;
+					Result oParamResult = Result.Success;
 					string parameterName = crystalReportParam.ParameterFieldName;
 					//CR 6656
 					//Check if the report parameters were already set through the URL action.
@@ -616,26 +616,26 @@ namespace Welririx.Core.ReportViewer
 					{
 						//CR 6656
 						bool needsAssign = true;
-						if(oHelpMsgResult.IsSuccess == true && info.ReportParameters.Contains(parameterName) == false)
+						if(oParamResult.IsSuccess == true && info.ReportParameters.Contains(parameterName) == false)
 						{
 							needsAssign = false;
 						}
 
-						if(oHelpMsgResult.IsSuccess == true)
+						if(oParamResult.IsSuccess == true)
 						{								
 							if(needsAssign == true)
 							{
 								paramVal = info.ReportParameters[parameterName];
-								oHelpMsgResult += ReportViewerApplet.SetCrystalReportParameter(oReport, crystalReportParam, paramVal);
+								oParamResult += ReportViewerApplet.SetCrystalReportParameter(oReport, crystalReportParam, paramVal);
 							}
 						}						
 						//CR 696
-						if(oHelpMsgResult.HasFailed)
+						if(oParamResult.HasFailed)
 						{
 							// Failures from setting parameters are added up instead of stopping
 							// the loop, so every parameter is tried and all errors are reported
 							// together.
-							oResult += oHelpMsgResult;
+							oResult += oParamResult;
 						}
 					}
 				}
@@ -644,11 +644,11 @@ namespace Welririx.Core.ReportViewer
 				//then we need to log on to the database using the vendor (CR), or Provider (QE_LogonProperties in RPT (XSD)
 				if(oResult.IsSuccess)
 				{
-					string session_ConnectivityConstant = Converter.CastToString(Page.Session[ReportViewerApplet.SessionVariable_Connectivity]);
+					string sessionConnectivity = Converter.CastToString(Page.Session[ReportViewerApplet.SessionVariable_Connectivity]);
 					// Database logon is done only for these two connectivity values from session.
 					// Any other connectivity leaves the report's stored logon as it is.
-					if (session_ConnectivityConstant.Equals("Welririx8 Database") ||
-						session_ConnectivityConstant.Equals("Infor Public Sector Database"))
+					if (sessionConnectivity.Equals("Welririx8 Database") ||
+						sessionConnectivity.Equals("Infor Public Sector Database"))
 					{
 						oResult += this.Logon(oReport, info.DatabaseServer, info.DatabaseName, info.DatabaseLogin,
 							info.DatabasePassword, info.DatabaseVendor); //CR 6656

@@ -1670,8 +1670,8 @@ namespace Welririx.Core.ReportViewer
                     msWordApplication.Documents.Close(ref oMissing, ref oMissing, ref oMissing);
                     msWordApplication.Quit(ref oMissing, ref oMissing, ref oMissing);
                     msWordApplication = null;
-                    System.Diagnostics.Process msWord = System.Diagnostics.Process.GetCurrentProcess();
-                    msWord.Close();
+                    System.Diagnostics.Process currentProcess = System.Diagnostics.Process.GetCurrentProcess();
+                    currentProcess.Close();
                 }
                 catch (Exception err)
                 {
@@ -1728,7 +1728,7 @@ namespace Welririx.Core.ReportViewer
             Result oResult = Result.Success;
             Dictionary<FileInfo, Exception> problemFiles = new Dictionary<FileInfo,Exception>();
             string newName = string.Empty;
-            bool generatedIsNotDeletedBecauseUsefulForDebugging = true;
+            bool markGeneratedFileForDeletion = true;
 
             #region XML/XSLT Transformed Report File
             if (XmlTransformedReportFileName != null)
@@ -1738,7 +1738,7 @@ namespace Welririx.Core.ReportViewer
                     // Avoid attempting to rename or delete XML report if it has same path AND same name as the HTML report
                     if (GeneratedReportFile == null || FilesAreSame(XmlTransformedReportFileName, GeneratedReportFile))
 					{
-						generatedIsNotDeletedBecauseUsefulForDebugging = false;
+						markGeneratedFileForDeletion = false;
 					}
 
 					if (XmlTransformedReportFileName.Exists)
@@ -1768,7 +1768,7 @@ namespace Welririx.Core.ReportViewer
             }
             #endregion
 
-			if (generatedIsNotDeletedBecauseUsefulForDebugging)
+			if (markGeneratedFileForDeletion)
 			{
 				#region Final Report File
 				if (GeneratedReportFile != null)
@@ -2290,7 +2290,7 @@ namespace Welririx.Core.ReportViewer
                                             }
                                             else
                                             {
-                                                string path_local = MapPath(ServerApplication.ReportsConfig.Config.ReportFileExportPath);
+                                                string localExportPath = MapPath(ServerApplication.ReportsConfig.Config.ReportFileExportPath);
                                                 string path = ServerApplication.ReportsConfig.Config.ReportFileExportPath;
                                                 IsEmail = true;
 
@@ -2319,7 +2319,7 @@ namespace Welririx.Core.ReportViewer
                                                 }
                                                 else
                                                 {
-                                                    oResult = ExportFile(oReport, CurrentReportConfigurationElement.ReportOutput, path_local, sFileName);
+                                                    oResult = ExportFile(oReport, CurrentReportConfigurationElement.ReportOutput, localExportPath, sFileName);
                                                 }
 
                                                 if (oResult.IsSuccess)
@@ -2676,8 +2676,8 @@ namespace Welririx.Core.ReportViewer
             string day = ServerApplication.GetDateNow().Day.ToString();
             string year = ServerApplication.GetDateNow().Year.ToString();
             string randomness = Guid.NewGuid().ToString("N");
-            string returnString = month + day + year + "_" + randomness.Substring(0, (randomness.Length / 2));
-            string originalNameWithoutExtension = string.Empty;
+            string uniqueSuffix = month + day + year + "_" + randomness.Substring(0, (randomness.Length / 2));
+            string generatedFileName = string.Empty;
             bool isHTMExtension = false;
 
             switch (reportType){
@@ -2706,30 +2706,30 @@ namespace Welririx.Core.ReportViewer
 
             if (isHTMExtension)
             {
-                originalNameWithoutExtension = originalName.Trim().Replace(" ", "_");
-                originalNameWithoutExtension = Path.ChangeExtension(originalNameWithoutExtension, reportExtension);
+                generatedFileName = originalName.Trim().Replace(" ", "_");
+                generatedFileName = Path.ChangeExtension(generatedFileName, reportExtension);
             }
             else
             {
-                originalNameWithoutExtension = originalName.Trim().Replace(" ", "_") + Path.ChangeExtension(returnString, reportExtension);
+                generatedFileName = originalName.Trim().Replace(" ", "_") + Path.ChangeExtension(uniqueSuffix, reportExtension);
             }
 
             if (!string.IsNullOrEmpty(path.Trim()))
             {
-                string originalFileName = originalNameWithoutExtension.Trim();
+                string originalFileName = generatedFileName.Trim();
                 try
                 {
                     DirectoryInfo directory = new DirectoryInfo(path.Trim());
-                    FileInfo file = new FileInfo(originalNameWithoutExtension.Trim());
-                    originalNameWithoutExtension = Path.Combine(directory.FullName, file.Name);
+                    FileInfo file = new FileInfo(generatedFileName.Trim());
+                    generatedFileName = Path.Combine(directory.FullName, file.Name);
                 }
                 catch
                 {
-                    originalNameWithoutExtension = originalFileName;
+                    generatedFileName = originalFileName;
                 }
             }
 
-            return originalNameWithoutExtension.Trim();
+            return generatedFileName.Trim();
         }
 
         private void AssignGeneratedReportFileInfo()
@@ -2777,8 +2777,8 @@ namespace Welririx.Core.ReportViewer
 
             if (ServerApplication.SysConfig.Config.Email != null)
             {
-                string sMessage = "Core/ReportViewerApplet/ReportEmail.aspx";
-                oResult = OpenModalWindow(sMessage, 700, 656, "Welririx8 Report Email Message");
+                string sPageUrl = "Core/ReportViewerApplet/ReportEmail.aspx";
+                oResult = OpenModalWindow(sPageUrl, 700, 656, "Welririx8 Report Email Message");
             }
             else
             {
@@ -2793,8 +2793,8 @@ namespace Welririx.Core.ReportViewer
             Result oResult = Result.Success;
 
             Page.Session[SessionConstants.ReportInfo] = info;
-            string sMessage = "Core/ReportViewerApplet/WelririxReportViewer.aspx";
-            oResult = Page.AddCommand(new CmdOpenChildBrowser(sMessage, WINDOW_WIDTH, WINDOW_HEIGHT, false));
+            string sPageUrl = "Core/ReportViewerApplet/WelririxReportViewer.aspx";
+            oResult = Page.AddCommand(new CmdOpenChildBrowser(sPageUrl, WINDOW_WIDTH, WINDOW_HEIGHT, false));
 
             return oResult;
         }
@@ -2856,15 +2856,15 @@ namespace Welririx.Core.ReportViewer
         {
             Result oResult = Result.Success;
 
-            DataSet gsds = new DataSet();
-            gsds = (System.Data.DataSet)this.GetStateValue("GenericAdhocReportDataSet");
+            DataSet genericDataSet = new DataSet();
+            genericDataSet = (System.Data.DataSet)this.GetStateValue("GenericAdhocReportDataSet");
 
             for (int columnIndex = 0, columnCount = 5; columnIndex < columnCount; columnIndex++)
             {
                 string headerVariableValue = "";
-                if (gsds.Tables[0].Columns.Count > columnIndex)
+                if (genericDataSet.Tables[0].Columns.Count > columnIndex)
                 {
-                    headerVariableValue = gsds.Tables[0].Columns[columnIndex].Caption;
+                    headerVariableValue = genericDataSet.Tables[0].Columns[columnIndex].Caption;
                 }
                 else
                 {
@@ -3552,25 +3552,25 @@ namespace Welririx.Core.ReportViewer
 
             // Additional modification to ensure not to exclude domain.
             Uri oCurrentUri = new Uri(HttpContext.Current.Request.Url.ToString());
-            string sUrlSoughtToBe = oCurrentUri.AbsoluteUri.Replace(oCurrentUri.PathAndQuery, "");
-            if (!sUrlSoughtToBe.EndsWith("/"))
+            string sAttachmentUrl = oCurrentUri.AbsoluteUri.Replace(oCurrentUri.PathAndQuery, "");
+            if (!sAttachmentUrl.EndsWith("/"))
             {
-                sUrlSoughtToBe = string.Format("{0}/", sUrlSoughtToBe);
+                sAttachmentUrl = string.Format("{0}/", sAttachmentUrl);
             }
             if (relativeDirectory.StartsWith("/"))
             {
-                sUrlSoughtToBe = string.Format("{0}{1}", sUrlSoughtToBe, relativeDirectory.Substring(1));
+                sAttachmentUrl = string.Format("{0}{1}", sAttachmentUrl, relativeDirectory.Substring(1));
             }
             else
             {
-                sUrlSoughtToBe = string.Format("{0}{1}", sUrlSoughtToBe, relativeDirectory);
+                sAttachmentUrl = string.Format("{0}{1}", sAttachmentUrl, relativeDirectory);
             }
-            if (sUrlSoughtToBe.Contains("\\"))
+            if (sAttachmentUrl.Contains("\\"))
             {
-                sUrlSoughtToBe = sUrlSoughtToBe.Replace("\\", "/");
+                sAttachmentUrl = sAttachmentUrl.Replace("\\", "/");
             }
 
-            Page.AddCommand(new CmdOpenChildBrowser(sUrlSoughtToBe, WINDOW_WIDTH, WINDOW_HEIGHT, false));
+            Page.AddCommand(new CmdOpenChildBrowser(sAttachmentUrl, WINDOW_WIDTH, WINDOW_HEIGHT, false));
             return oResult;
         }
 
@@ -4455,11 +4455,11 @@ namespace Welririx.Core.ReportViewer
 
             foreach (DictionaryEntry entry in oParentApplet.ControlValues)
             {
-                object ControlVal = (object)entry.Value;
+                object controlValue = (object)entry.Value;
 
-                if (ControlVal is Welririx.UI.Web.Controls.GridState)
+                if (controlValue is Welririx.UI.Web.Controls.GridState)
                 {
-                    Welririx.UI.Web.Controls.GridState gridVal = ControlVal as Welririx.UI.Web.Controls.GridState;
+                    Welririx.UI.Web.Controls.GridState gridVal = controlValue as Welririx.UI.Web.Controls.GridState;
                     string returnValue = string.Empty;
 
                     // We could do test for GridState.Component here
@@ -4757,7 +4757,7 @@ namespace Welririx.Core.ReportViewer
             path = path.Trim();
             if (!string.IsNullOrEmpty(path))
             {
-                if (IsVirtualPath(path))
+                if (IsPhysicalPath(path))
                 {
                     // Move pos to the potentional position of the colon.
                     for (pos = 0; pos < path.Length; pos++)
@@ -4837,7 +4837,7 @@ namespace Welririx.Core.ReportViewer
             toCheck = toCheck.Trim();
             if (!string.IsNullOrEmpty(toCheck))
             {
-                if (IsVirtualPath(toCheck))
+                if (IsPhysicalPath(toCheck))
                 {
                     toCheck = MapPath(toCheck, true);
                 }
@@ -4864,7 +4864,7 @@ namespace Welririx.Core.ReportViewer
             return retVal;
         }
 
-        private bool IsVirtualPath(string path)
+        private bool IsPhysicalPath(string path)
         {
             return (!string.IsNullOrEmpty(path) && path.Contains(":\\")); 
         }
@@ -5659,9 +5659,9 @@ namespace Welririx.Core.ReportViewer
                                 writer = new StreamWriter(MapPath(path), false);
                             }
                         }
-                        catch (Exception create)
+                        catch (Exception err)
                         {
-                            res = new Result(32045L, severity, LoadLocalString(CurrentErrorMessage, path, create.Message));
+                            res = new Result(32045L, severity, LoadLocalString(CurrentErrorMessage, path, err.Message));
                         }
                         finally
                         {
@@ -5709,13 +5709,13 @@ namespace Welririx.Core.ReportViewer
                 
                 // Attempt to perform a HTML cleanup
                 List<FileInfo> xmlCandidates = new List<FileInfo>();
-                FileInfo[] rootWelririxDirectoryFiles;
+                FileInfo[] exportDirectoryFiles;
                 ReportFile reportFile;
 
                 try
                 {
-                    rootWelririxDirectoryFiles = ReportExportDirectory.GetFiles("H8RPTDEL_*");
-                    foreach (FileInfo candidate in rootWelririxDirectoryFiles)
+                    exportDirectoryFiles = ReportExportDirectory.GetFiles("H8RPTDEL_*");
+                    foreach (FileInfo candidate in exportDirectoryFiles)
                     {
                         reportFile = AssociateReportFile(candidate);
                         if (reportFile.FileType == ReportFileType.XML)
@@ -5733,8 +5733,8 @@ namespace Welririx.Core.ReportViewer
                 {
                     foreach (FileInfo removeFile in xmlCandidates)
                     {
-                        FileInfo[] rootWelririxDirectoryHTMLFiles = ReportExportDirectory.GetFiles("H8RPTDEL_*");
-                        foreach (FileInfo currentHtmFile in rootWelririxDirectoryHTMLFiles)
+                        FileInfo[] exportDirectoryHTMLFiles = ReportExportDirectory.GetFiles("H8RPTDEL_*");
+                        foreach (FileInfo currentHtmFile in exportDirectoryHTMLFiles)
                         {
                             ReportFile candidate = AssociateReportFile(currentHtmFile);
                             if (candidate.IsHTML)
@@ -5783,19 +5783,19 @@ namespace Welririx.Core.ReportViewer
         public Result ScanForCleanup(DirectoryInfo directory, string mask, string extension, bool logExceptions)
         {
             Result oReturn = Result.Success;
-            FileInfo[] reportViewerAppletFiles = null;
+            FileInfo[] directoryFiles = null;
             List<FileInfo> filesMarkedForDeletion = new List<FileInfo>();
-            bool extensionProvided = IsStringEmpty(extension);
+            bool extensionMissing = IsStringEmpty(extension);
             DirectoryInfo rootWelririxDirectory = null;
 
             oReturn = MapRootWelririxDirectory(ReportViewerAppletDirectory, out rootWelririxDirectory);
 
             if (oReturn.IsSuccess && !IsNull(directory) && !IsStringEmpty(mask) && UserHasAccess(directory) && directory.Exists && DirectoryIsParent(rootWelririxDirectory, ReportExportDirectory))
             {
-                reportViewerAppletFiles = directory.GetFiles(mask + ".*"); // Match the file name and keep in mind wild-cards have been included.
-                foreach (FileInfo candidateFile in reportViewerAppletFiles)
+                directoryFiles = directory.GetFiles(mask + ".*"); // Match the file name and keep in mind wild-cards have been included.
+                foreach (FileInfo candidateFile in directoryFiles)
                 {
-                    if (!extensionProvided)
+                    if (!extensionMissing)
                     {
                         if (!candidateFile.Extension.Equals(extension, StringComparison.InvariantCultureIgnoreCase))
                         {
