@@ -78,10 +78,8 @@ namespace Welririx.Core.ReportViewer
         public virtual string GetCustomizedCacheKey(RequestContext request)
         {
 
-            string key = null;
-            key = RequestContext.BuildCompleteCacheKey(request, reportName, this.GetType(),
+            return RequestContext.BuildCompleteCacheKey(request, reportName, this.GetType(),
                                                     this.ShareDBLogonInfo);
-            return key;
         }
 
         public DateTime OriginalReportTimestamp
@@ -961,12 +959,7 @@ namespace Welririx.Core.ReportViewer
             DateTime d = DateTime.MinValue;
             String reportText = String.Empty;
             String stampValue = String.Empty;
-            String stringToSearchForInHTML = String.Empty;
-            DateTime dataTime;
-            String commentToEmbed = String.Empty;
 
-
-            commentToEmbed = GenerateTimeStampComment(DateTime.Now);
             char startTag = '<';
             char endTag = '>';
             char tagAssignment = '=';
@@ -999,8 +992,7 @@ namespace Welririx.Core.ReportViewer
                         stampValue = stampValue.Replace('_', ' ');
                         // Parsing uses the current culture, as formatting did, so a stamp written
                         // under a different culture may fail to parse.
-                        dataTime = Convert.ToDateTime(stampValue.Trim());
-                        d = dataTime;
+                        d = Convert.ToDateTime(stampValue.Trim());
                     }
 
                 }

@@ -176,8 +176,7 @@ namespace Welririx.Core.ReportViewer
 						crdoc = (CrystalReportDocument) Session[_reportDocumentSessionId];
 
 						//update any parameter values passed from the Crystal Report Viewer
-						CrystalDecisions.Web.CrystalReportViewerBase crb = new CrystalDecisions.Web.CrystalReportViewerBase(); //CR 6656
-						crb = (CrystalDecisions.Web.CrystalReportViewerBase) sourceControl;
+						CrystalDecisions.Web.CrystalReportViewerBase crb = (CrystalDecisions.Web.CrystalReportViewerBase) sourceControl; //CR 6656
 
 						// A parameter the viewer does not carry throws on lookup and is skipped,
 						// so it keeps whatever value the document already had.
@@ -185,7 +184,7 @@ namespace Welririx.Core.ReportViewer
 						{
 							try
 							{
-								string key = (string)baseParam.ParameterFieldName; 
+								string key = baseParam.ParameterFieldName;
 								crdoc.SetParameterValue(key, crb.ParameterFieldInfo[key].CurrentValues);
 							}
 							catch(System.Exception)
@@ -737,14 +736,14 @@ namespace Welririx.Core.ReportViewer
 			// connection attributes decide the result.
 			if (cr.Database.Tables.Count > 0)
 			{
-				CrystalDecisions.Shared.NameValuePair2 queType = (CrystalDecisions.Shared.NameValuePair2)cr.Database.Tables[0].LogOnInfo.ConnectionInfo.Attributes.Collection.LookupNameValuePair("QE_DatabaseType");
+				CrystalDecisions.Shared.NameValuePair2 queType = cr.Database.Tables[0].LogOnInfo.ConnectionInfo.Attributes.Collection.LookupNameValuePair("QE_DatabaseType");
 				if (queType != null && queType.Value.ToString().Equals("OLE DB (ADO)"))
 				{
-					CrystalDecisions.Shared.NameValuePair2 queProp = (CrystalDecisions.Shared.NameValuePair2)cr.Database.Tables[0].LogOnInfo.ConnectionInfo.Attributes.Collection.LookupNameValuePair("QE_LogonProperties");
+					CrystalDecisions.Shared.NameValuePair2 queProp = cr.Database.Tables[0].LogOnInfo.ConnectionInfo.Attributes.Collection.LookupNameValuePair("QE_LogonProperties");
 					if (queProp != null)
 					{
 						CrystalDecisions.Shared.DbConnectionAttributes nvpProvider = (CrystalDecisions.Shared.DbConnectionAttributes)queProp.Value;
-						CrystalDecisions.Shared.NameValuePair2 nvp = (CrystalDecisions.Shared.NameValuePair2)nvpProvider.Collection.LookupNameValuePair("Provider");
+						CrystalDecisions.Shared.NameValuePair2 nvp = nvpProvider.Collection.LookupNameValuePair("Provider");
 						if (nvp != null)
 						{
 							// For an Oracle vendor the provider name must contain "ORA", compared

@@ -2291,7 +2291,6 @@ namespace Welririx.Core.ReportViewer
                                             else
                                             {
                                                 string localExportPath = MapPath(ServerApplication.ReportsConfig.Config.ReportFileExportPath);
-                                                string path = ServerApplication.ReportsConfig.Config.ReportFileExportPath;
                                                 IsEmail = true;
 
                                                 string sFileName = string.Empty;
@@ -2856,8 +2855,7 @@ namespace Welririx.Core.ReportViewer
         {
             Result oResult = Result.Success;
 
-            DataSet genericDataSet = new DataSet();
-            genericDataSet = (System.Data.DataSet)this.GetStateValue("GenericAdhocReportDataSet");
+            DataSet genericDataSet = (System.Data.DataSet)this.GetStateValue("GenericAdhocReportDataSet");
 
             for (int columnIndex = 0, columnCount = 5; columnIndex < columnCount; columnIndex++)
             {
@@ -4121,10 +4119,8 @@ namespace Welririx.Core.ReportViewer
             get
             {
                 if (IsNull(_supportedParameterTypes) || _supportedParameterTypes.Count == 0){
-                    _supportedParameterTypes = new List<Type>();
                     _supportedParameterTypes = GetDefaultSupportedParameterTypes();
                 }
-                int x = _supportedParameterTypes.Count;
                 return _supportedParameterTypes;
             }
             set
@@ -4455,7 +4451,7 @@ namespace Welririx.Core.ReportViewer
 
             foreach (DictionaryEntry entry in oParentApplet.ControlValues)
             {
-                object controlValue = (object)entry.Value;
+                object controlValue = entry.Value;
 
                 if (controlValue is Welririx.UI.Web.Controls.GridState)
                 {
@@ -4471,10 +4467,9 @@ namespace Welririx.Core.ReportViewer
                         {
                             object entryVal = row.Cells[primaryKeyColName].Value;
                             string entryValStr = entryVal.ToString();
-                            int index = -1;
                             // Data table may store contracts in this order; CONTRACT_GUID_XXX where XXX represents a one up row identifier to force unique results.
                             // We just want to return the contract ID in such cases.
-                            index = entryValStr.LastIndexOf("_");
+                            int index = entryValStr.LastIndexOf("_");
                             if (index >= 0)
                             {
                                 returnValue = entryValStr.Substring(index + 1, entryValStr.Length - index - 1);
@@ -4878,7 +4873,7 @@ namespace Welririx.Core.ReportViewer
                 string[] splits = pathAndFile.Split(new char[] { '\\', '/' }); // Split default is the backslash caused by system defaults.
                 if (splits.Length > 0)
                 {
-                    fileName = splits[splits.Length - 1].ToString();
+                    fileName = splits[splits.Length - 1];
                 }
             }
             return fileName;
