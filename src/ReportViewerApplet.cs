@@ -3620,20 +3620,20 @@ namespace Welririx.Core.ReportViewer
             System.Text.StringBuilder oUrl = new System.Text.StringBuilder();
             oUrl.Append(reportUrl);
             bool bFirstParam = true;
-            if (reportUrl.IndexOf('?') >= 0)
+            if (reportUrl.IndexOf(URL_DEFAULT_QUERYSTRING) >= 0)
             {
                 bFirstParam = false;
             }
 
             foreach (StaticQueryParameterConfigElement oElement in oReportConfig.StaticQueryParameters)
             {
-                oUrl.Append((bFirstParam) ? '?' : '&');
+                oUrl.Append((bFirstParam) ? URL_DEFAULT_QUERYSTRING : URL_DEFAULT_CONCATENATION);
                 bFirstParam = false;
 
                 oUrl.Append(oElement.Name);
                 if (oElement.Value != null && oElement.Value != string.Empty)
                 {
-                    oUrl.Append('=');
+                    oUrl.Append(URL_DEFAULT_ASSIGNMENT);
                     oUrl.Append(oElement.Value);
                 }
             }
@@ -3676,13 +3676,13 @@ namespace Welririx.Core.ReportViewer
                     }
                 }
 
-                oUrl.Append((bFirstParam) ? '?' : '&');
+                oUrl.Append((bFirstParam) ? URL_DEFAULT_QUERYSTRING : URL_DEFAULT_CONCATENATION);
                 bFirstParam = false;
 
                 oUrl.Append((string)oEntry.Key);
                 if (sValue != null && sValue != string.Empty)
                 {
-                    oUrl.Append('=');
+                    oUrl.Append(URL_DEFAULT_ASSIGNMENT);
                     oUrl.Append(sValue);
                 }
             }
@@ -3830,7 +3830,7 @@ namespace Welririx.Core.ReportViewer
             // Add the base url before generating the query string.
             oUrl.Append(BaseReportUrl);
 
-            if (BaseReportUrl.IndexOf('?') >= 0)
+            if (BaseReportUrl.IndexOf(URL_DEFAULT_QUERYSTRING) >= 0)
             {
                 firstParam = false;
             }
@@ -3838,9 +3838,9 @@ namespace Welririx.Core.ReportViewer
             oResult = CreateParameterString(CurrentReportParameters, oReportConfig, firstParam, out parameterQueryString);
             if (oResult.IsSuccess)
             {
-                if (!firstParam && !oUrl.ToString().EndsWith(Convert.ToString('&'), StringComparison.InvariantCultureIgnoreCase) && !parameterQueryString.StartsWith(Convert.ToString('&'), StringComparison.InvariantCultureIgnoreCase))
+                if (!firstParam && !oUrl.ToString().EndsWith(Convert.ToString(URL_DEFAULT_CONCATENATION), StringComparison.InvariantCultureIgnoreCase) && !parameterQueryString.StartsWith(Convert.ToString(URL_DEFAULT_CONCATENATION), StringComparison.InvariantCultureIgnoreCase))
                 {
-                    oUrl.Append('&');
+                    oUrl.Append(URL_DEFAULT_CONCATENATION);
                 }
                 urlToOpen = oUrl.Append(parameterQueryString).ToString();
             }
@@ -3920,14 +3920,14 @@ namespace Welririx.Core.ReportViewer
 
             foreach (string paramKey in constantParams.Keys)
             {
-                newParams.Append((firstParameter) ? '?' : '&');
-                newParams.Append(paramKey + '=' + constantParams[paramKey]);
+                newParams.Append((firstParameter) ? URL_DEFAULT_QUERYSTRING : URL_DEFAULT_CONCATENATION);
+                newParams.Append(paramKey + URL_DEFAULT_ASSIGNMENT + constantParams[paramKey]);
                 firstParameter = false;
             }
             foreach (string paramKey in sendParams.Keys)
             {
-                newParams.Append((firstParameter) ? '?' : '&');
-                newParams.Append(paramKey + '=' + sendParams[paramKey]);
+                newParams.Append((firstParameter) ? URL_DEFAULT_QUERYSTRING : URL_DEFAULT_CONCATENATION);
+                newParams.Append(paramKey + URL_DEFAULT_ASSIGNMENT + sendParams[paramKey]);
                 if (UrlReportUseFirstComponentListParameter)
                 {
                     break;
@@ -4361,7 +4361,7 @@ namespace Welririx.Core.ReportViewer
             } 
             else
             {
-                url = url.TrimEnd(new char[] { '&' });
+                url = url.TrimEnd(new char[] { URL_DEFAULT_CONCATENATION });
                 url = url.Replace("#", "%23");
                 return Page.AddCommand(new CmdOpenNonWelririxWindow(HttpUtility.UrlPathEncode(url), WINDOW_WIDTH, WINDOW_HEIGHT, false));
             }
@@ -5709,7 +5709,7 @@ namespace Welririx.Core.ReportViewer
 
                 try
                 {
-                    exportDirectoryFiles = ReportExportDirectory.GetFiles("H8RPTDEL_*");
+                    exportDirectoryFiles = ReportExportDirectory.GetFiles(TemporaryFilePrefixSearchPattern);
                     foreach (FileInfo candidate in exportDirectoryFiles)
                     {
                         reportFile = AssociateReportFile(candidate);
@@ -5728,7 +5728,7 @@ namespace Welririx.Core.ReportViewer
                 {
                     foreach (FileInfo removeFile in xmlCandidates)
                     {
-                        FileInfo[] exportDirectoryHTMLFiles = ReportExportDirectory.GetFiles("H8RPTDEL_*");
+                        FileInfo[] exportDirectoryHTMLFiles = ReportExportDirectory.GetFiles(TemporaryFilePrefixSearchPattern);
                         foreach (FileInfo currentHtmFile in exportDirectoryHTMLFiles)
                         {
                             ReportFile candidate = AssociateReportFile(currentHtmFile);
