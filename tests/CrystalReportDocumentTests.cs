@@ -6,7 +6,7 @@ using Xunit;
 namespace Welririx.ReportViewer.Tests
 {
     /// <summary>
-    /// Job 13: an exported HTML report and its images, through CrystalReportDocument.
+    /// An exported HTML report and its images, through CrystalReportDocument.
     /// </summary>
     public class CrystalReportDocumentTests : IDisposable
     {

@@ -4,7 +4,7 @@ using Xunit;
 namespace Welririx.ReportViewer.Tests
 {
     /// <summary>
-    /// Job 6: an embedded Crystal report viewed in the report viewer window.
+    /// An embedded Crystal report viewed in the report viewer window.
     /// </summary>
     [Collection("Site")]
     public class CrystalViewTests

@@ -8,7 +8,7 @@ using Xunit;
 namespace Welririx.ReportViewer.Tests
 {
     /// <summary>
-    /// Job 7: an embedded Crystal report e-mailed from the e-mail page, and job 12: temporary files cleaned up.
+    /// An embedded Crystal report e-mailed from the e-mail page, and its temporary files cleaned up.
     /// </summary>
     [Collection("Site")]
     public class EmailTests

@@ -8,7 +8,7 @@ using Xunit;
 namespace Welririx.ReportViewer.Tests
 {
     /// <summary>
-    /// Job 8: a keyword report made from the start page's permit through its template and XSLT.
+    /// A keyword report made from the start page's permit through its template and XSLT.
     /// </summary>
     [Collection("Site")]
     public class KeywordTests

@@ -5,7 +5,7 @@ using Xunit;
 namespace Welririx.ReportViewer.Tests
 {
     /// <summary>
-    /// Jobs 1 to 5: reports that open at an address, started from the start page.
+    /// Reports that open at an address, started from the start page.
     /// </summary>
     [Collection("Site")]
     public class OpenReportTests

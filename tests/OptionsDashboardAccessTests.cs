@@ -3,7 +3,7 @@ using Xunit;
 namespace Welririx.ReportViewer.Tests
 {
     /// <summary>
-    /// Jobs 9 to 11: the report options page, the dashboard report preview and the access check.
+    /// The report options page, the dashboard report preview and the access check.
     /// </summary>
     [Collection("Site")]
     public class OptionsDashboardAccessTests
