@@ -1,6 +1,6 @@
 // Stand-in for Microsoft Word through COM (Microsoft.Office.Interop.Word), which cannot be had here.
-// Only a never-called private overload of ReportViewerApplet.AddReportBody uses it; every member
-// throws NotSupportedException.
+// Only a never-called private overload of ReportViewerApplet.AddReportBody uses it; every call into
+// Word throws NotSupportedException.
 using System;
 
 namespace Microsoft.Office.Interop.Word

@@ -37,10 +37,6 @@ namespace Welririx.Core
             _description = description ?? string.Empty;
         }
 
-        public Result(long code, string description) : this(code, ResultSeverity.Error, description)
-        {
-        }
-
         public Result(long code, ResultSeverity severity, Exception exception) : this(code, severity, exception == null ? string.Empty : exception.Message)
         {
             _exception = exception;
